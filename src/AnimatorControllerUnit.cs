@@ -1,0 +1,77 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Plays unit animations by passing the enum name as the Animator parameter name, so the Animator
+/// parameters must match TypeAnimationUnits names exactly.
+/// </summary>
+public class AnimatorControllerUnit : MonoBehaviour
+{
+    [SerializeField] private Animator _animator;
+    private Dictionary<TypeAnimationUnits, bool> _processingAcimanion = new Dictionary<TypeAnimationUnits, bool>();
+    
+    public void SetAnimator(TypeAnimationUnits typeAnimation, bool isActivate = false)
+    {
+        if (typeAnimation == TypeAnimationUnits.None)
+            return;
+
+        // true sets a bool parameter. false fires a trigger instead and never clears a bool.
+        if (isActivate)
+            _animator.SetBool(typeAnimation.ToString(), isActivate);
+        else
+            _animator.SetTrigger(typeAnimation.ToString());
+    }
+
+    /// <summary>
+    /// Runs the action when the animation reaches normalizeTimeDoAction; 1 means the end of the
+    /// clip. A second call for the same type is ignored while one is still running.
+    /// </summary>
+    public void StartAnimationAndAction(TypeAnimationUnits typeAction, Action action, float normalizeTimeDoAction = 1)
+    {
+        if(_processingAcimanion.ContainsKey(typeAction))
+        {
+            if (_processingAcimanion[typeAction])
+                return;
+        }
+        else
+        {
+            _processingAcimanion.Add(typeAction, false);
+        }
+        StartCoroutine(TriggerAnimationWhithCallback(typeAction, action, normalizeTimeDoAction));
+    }
+
+    IEnumerator TriggerAnimationWhithCallback(TypeAnimationUnits typeAction, Action action, float normalizeTimeDoAction)
+    {
+        if (_animator == null)
+            yield break;
+
+        _processingAcimanion[typeAction] = true;
+        int layer = 0;
+        _animator.SetTrigger(typeAction.ToString());
+        // First waits for the new state to start, so the end check does not read the previous
+        // clip's time.
+        yield return new WaitUntil(() =>
+        {
+            return _animator != null && _animator.GetCurrentAnimatorStateInfo(layer).normalizedTime > 0;
+        });
+
+        yield return new WaitUntil(() =>
+        {
+            if (_animator != null)
+            {
+                // A transition must be over so the time read belongs to the new clip.
+                if (_animator.GetCurrentAnimatorStateInfo(layer).normalizedTime >= normalizeTimeDoAction && _animator.IsInTransition(layer) == false)
+                    return true;
+            }
+            return false;
+        });
+
+        // The flag is cleared before the callback, so the callback may start the same animation
+        // again.
+        _processingAcimanion[typeAction] = false;
+        action?.Invoke();
+    }
+
+}

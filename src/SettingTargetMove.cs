@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Tower to attack plus the slot the unit walks to.
+/// </summary>
+public class SettingTargetMove
+{ 
+    public ControllerTower curenttower;
+    public TargetSlot slot;
+}
