@@ -19,3 +19,6 @@ public class AnimationPlayerEvent : GameEvent
         IsActivate = isActivate;
     }
 }
+public enum TypeAnimation
+{
+}

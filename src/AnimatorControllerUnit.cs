@@ -75,3 +75,11 @@ public class AnimatorControllerUnit : MonoBehaviour
     }
 
 }
+public enum TypeAnimationUnits
+{
+    None,
+    Walk,
+    Attack,
+    Hit,
+    Die
+}

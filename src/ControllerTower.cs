@@ -115,3 +115,8 @@ public class TargetSlot
     public Vector3 position = Vector3.zero;
     public bool IsOccupied;
 }
+public enum TowerId
+{
+    Tower0,
+    Tower1
+}

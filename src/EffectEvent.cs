@@ -35,4 +35,5 @@ public enum EffectType
     Clone,
     PlayerDestroy,
     Buble,
+    HitUnit,
 }

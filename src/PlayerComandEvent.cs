@@ -12,3 +12,20 @@ public class PlayerComandEvent : GameEvent
         LifeCycleUnit = lifeCycleUnit;
     }
 }
+public enum UnitId
+{
+    none,
+    Unit0,
+    Unit1,
+    Unit2,
+    Unit3,
+    Unit4
+}
+public enum UnitAction
+{
+    Cooldown,
+    Creat,
+    Attack,
+    Ready,
+    Destroy
+}
