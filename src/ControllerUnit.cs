@@ -36,8 +36,6 @@ public class ControllerUnit : MonoBehaviour
         ShowHP();
         _unitId = unitId;
         _managerUnits = managerUnits;
-        // Init sets damage to 0, so FinishAttack deals no damage after Init.
-        _damageUnit = 0;
     }
 
     private bool _isTemporaryInvulnerability;

@@ -28,7 +28,9 @@ public class Pool<T> where T : Component
 
     public T Get() {
         if (_pool.Count == 0) {
-            return Create();
+            T created = Create();
+            created.gameObject.SetActive(true);
+            return created;
         }
         else {
             T obj = _pool.Dequeue();

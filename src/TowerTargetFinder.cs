@@ -246,6 +246,7 @@ public class TowerTargetFinder : MonoBehaviour
     private void Fire()
     {
         var bullet = _bulletPool.Get();
+        var target = _currentTarget;
         bullet.transform.position = transform.position;
         var bulletSetting = new BulletSetting
         {
@@ -253,10 +254,9 @@ public class TowerTargetFinder : MonoBehaviour
             TargetTransform = _currentTarget.transform,
             Speed = 15, Action=() =>
             {
-                // Damage goes to whatever unit is the target when the bullet lands, which can
-                // differ from the unit it was fired at.
-                if(_currentTarget != null)
-                    _currentTarget.TakeDamage(_dangerTower);
+                // Damage goes to the unit the bullet was fired at, if it still exists.
+                if(target != null)
+                    target.TakeDamage(_dangerTower);
             }
         };
         bullet.Init(bulletSetting, _bulletPool.Return);
