@@ -84,6 +84,9 @@ public class ManagerUnits : MonoBehaviour
             // в результат получаем ближчайший слот на навмеш поверхности
             if (TryGetClosestPoint(settingTargetMove.slot.position, out Vector3 result) == false)
                 return;
+            if (_unitsTarget.TryGetValue(unitId, out var oldTarget))
+                oldTarget.curenttower.ReleaseSlot(oldTarget.slot);
+            _unitsTarget[unitId] = settingTargetMove;
             
             _units[unitId].MoveToTarget(result, tower);
         }
@@ -91,6 +94,9 @@ public class ManagerUnits : MonoBehaviour
 
     public void Die(UnitId unitId)
     {
+        if (_unitsTarget.TryGetValue(unitId, out var target))
+            target.curenttower.ReleaseSlot(target.slot);
+        _unitsTarget.Remove(unitId);
     }
 
     private void CreatUnit(UnitId unitId)
