@@ -39,6 +39,7 @@ public class ControllerUI : MonoBehaviour
         _attak3.onClick.AddListener(() => { EventBus.Publish(new PlayerComandEvent(UnitId.Unit2, UnitAction.Attack)); });
         _attak4.onClick.AddListener(() => { EventBus.Publish(new PlayerComandEvent(UnitId.Unit3, UnitAction.Attack)); });
         _attak5.onClick.AddListener(() => { EventBus.Publish(new PlayerComandEvent(UnitId.Unit4, UnitAction.Attack)); });
+        _attakAll.onClick.AddListener(() => { for (UnitId id = UnitId.Unit0; id <= UnitId.Unit4; id++) EventBus.Publish(new PlayerComandEvent(id, UnitAction.Attack)); });
 
         // Time.timeScale scales Time.deltaTime, Invoke, WaitForSeconds and default DOTween tweens;
         // at 10, bullets move ten times faster per real second.
@@ -64,6 +65,7 @@ public class ControllerUI : MonoBehaviour
         _attak3.onClick.RemoveAllListeners();
         _attak4.onClick.RemoveAllListeners();
         _attak5.onClick.RemoveAllListeners();
+        _attakAll.onClick.RemoveAllListeners();
         _timeScale1.onClick.RemoveAllListeners();
         _timeScale3.onClick.RemoveAllListeners();
         _timeScale5.onClick.RemoveAllListeners();
