@@ -83,6 +83,7 @@ public class GameScene
         scene.Music = music.AddComponent<ManagerMusikGame>();
         scene.BackGround = music.AddComponent<AudioSource>();
         scene.Jump = music.AddComponent<AudioSource>();
+        scene.Jump.clip = Clip("Jump");
         scene.BackgroundMain = Clip("Main");
         scene.BackgroundPause = Clip("Pause");
         scene.RoadMusic = new List<AudioClip> { Clip("Road1"), Clip("Road2") };
