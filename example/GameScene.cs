@@ -133,9 +133,10 @@ public class GameScene
 
         ControllerTower controller = tower.AddComponent<ControllerTower>();
         Set(controller, "_towerId", id);
-        Set(controller, "_hpFill", HpBar(tower.transform, 4));
+        Image fill = HpBar(tower.transform, 4);
+        Set(controller, "_hpFill", fill);
         Towers.Add(controller);
-        TowerFills.Add(Get<Image>(controller, "_hpFill"));
+        TowerFills.Add(fill);
 
         BulletPool pool = tower.AddComponent<BulletPool>();
         Set(pool, "_prefab", bullet);
