@@ -23,8 +23,13 @@ public class BulletTower : MonoBehaviour
     }
 
     private void Update() {
-        if (!_isActive || _target == null)
+        if (!_isActive)
             return;
+        // A target destroyed in flight ends the bullet, so it still goes back to the pool.
+        if (_target == null) {
+            Complete();
+            return;
+        }
         // Aims _upPositionTarget above the target's pivot, 1.5 units by default.
         Vector3 targetPos = _target.position + Vector3.up * _upPositionTarget;
         Vector3 dir = targetPos - transform.position;

@@ -92,8 +92,9 @@ public class TowerTargetFinder : MonoBehaviour
 
     private void ResetTarget()
     {
-        // Does nothing when no target reference is held, so the radar is not restarted twice.
-        if (_currentTarget == null)
+        // Does nothing when no target is locked, so the radar is not restarted twice. A destroyed
+        // target still counts as locked, so its lock is dropped too.
+        if (_hasTarget == false)
             return;
 
         _currentTarget = null;

@@ -138,6 +138,16 @@ public class SceneTests : IDisposable
         TowerTargetFinder finder = Tower0.GetComponent<TowerTargetFinder>();
         Assert.True(finder.GetTarget() == null);
         Assert.True(GameScene.Get<Image>(finder, "_radiusImage").gameObject.activeSelf);
+
+        _scene.Click("timeScale1");
+        _scene.Click("creat2");
+        ControllerUnit second = Unit(UnitId.Unit1);
+        second.GetComponent<NavMeshAgent>().Warp(Tower0.transform.position + new Vector3(0, 0, -4));
+        RunUntil(() => Object.FindObjectsOfType<BulletTower>().Length == 1, 5);
+        Object.Destroy(second.gameObject);
+        Engine.Run(1 / 60f);
+        Assert.Empty(Object.FindObjectsOfType<BulletTower>());
+        Assert.True(GameScene.Get<Image>(finder, "_radiusImage").gameObject.activeSelf);
     }
 
     [Fact]
