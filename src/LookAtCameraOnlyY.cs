@@ -34,7 +34,7 @@ public class LookAtCameraOnlyY : MonoBehaviour
 
         Vector3 euler = transform.eulerAngles;
         euler.y = targetYaw;
-        transform.eulerAngles = Quaternion.LookRotation(direction).eulerAngles;
+        transform.eulerAngles = euler;
     }
 
 }

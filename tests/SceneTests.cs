@@ -281,13 +281,15 @@ public class SceneTests : IDisposable
         _scene.Click("creat1");
         Transform unitBar = GameScene.Get<Image>(Unit(UnitId.Unit0), "_hpImageFill").transform;
         GameScene.Set(unitBar.GetComponent<LookAtCameraOnlyY>(), "_isUpdateRotate", true);
-        Unit(UnitId.Unit0).GetComponent<NavMeshAgent>().Warp(new Vector3(7, 0, 3));
+        Unit(UnitId.Unit0).GetComponent<NavMeshAgent>().Warp(new Vector3(7, 0, -20));
         Engine.Run(1 / 60f);
         foreach (Transform bar in new[] { _scene.TowerFills[1].transform, unitBar }) {
             Vector3 direction = bar.position - Camera.main.transform.position;
             direction.x = 0;
-            Assert.True(Vector3.Angle(bar.forward, direction) < 0.01f);
+            Quaternion yawOnly = Quaternion.Euler(0, Quaternion.LookRotation(direction).eulerAngles.y, 0);
+            Assert.True(Quaternion.Angle(bar.rotation, yawOnly) < 0.01f);
         }
+        Assert.Equal(180, unitBar.eulerAngles.y, 2);
     }
 
     [Fact]
