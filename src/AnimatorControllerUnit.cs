@@ -50,6 +50,9 @@ public class AnimatorControllerUnit : MonoBehaviour
         _processingAcimanion[typeAction] = true;
         int layer = 0;
         _animator.SetTrigger(typeAction.ToString());
+        // The Animator takes the trigger on its next update and until then reports the previous
+        // clip, whose time may be past the end, so the checks start a frame later.
+        yield return null;
         // First waits for the new state to start, so the end check does not read the previous
         // clip's time.
         yield return new WaitUntil(() =>
