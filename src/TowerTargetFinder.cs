@@ -53,6 +53,7 @@ public class TowerTargetFinder : MonoBehaviour
         _radiusTween?.Kill();
         _rotateTween?.Kill();
         StopAllCoroutines();
+        _isFiring = false;
     }
 
     /// <summary>
