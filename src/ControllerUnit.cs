@@ -23,7 +23,7 @@ public class ControllerUnit : MonoBehaviour
     private float _timeToAttack;
     private bool _isAttacking;
     private float _coolDownAttack = 1f;
-    private ControllerTower _currenntTowwer;
+    private ControllerTower _currentTower;
     private float _hp = 100;
     private float _hpMax= 100f; 
     private float _damageUnit= 1;  
@@ -78,7 +78,7 @@ public class ControllerUnit : MonoBehaviour
         Debug.Log("unit die");
         _actionUnit = ActionUnit.Die;
         _managerUnits.Die(_unitId);
-        _currenntTowwer = null;
+        _currentTower = null;
     }
 
     private void Update()
@@ -127,10 +127,10 @@ public class ControllerUnit : MonoBehaviour
 
     private void StartRotate()
     {
-        if (_currenntTowwer == null)
+        if (_currentTower == null)
             return;
 
-        Vector3 dir = _currenntTowwer.transform.position - transform.position;
+        Vector3 dir = _currentTower.transform.position - transform.position;
         dir.y = 0f;
 
         // At near-zero distance there is no direction, and the last _targetRotation is kept.
@@ -168,11 +168,11 @@ public class ControllerUnit : MonoBehaviour
 
     private void PlayEffect()
     {
-        if (_currenntTowwer == null || _shootPoint == null)
+        if (_currentTower == null || _shootPoint == null)
             return;
 
         Vector3 rayOrigin = _shootPoint.position;
-        Vector3 direction = (_currenntTowwer.transform.position - rayOrigin).normalized;
+        Vector3 direction = (_currentTower.transform.position - rayOrigin).normalized;
       
         if (Physics.Raycast(rayOrigin, direction, out RaycastHit hit, _maxDistance, _towerLayer))
         {
@@ -183,10 +183,10 @@ public class ControllerUnit : MonoBehaviour
     private void FinishAttack()
     {  
         // With no tower held, _isAttacking stays true, so Attack won't start another swing.
-        if (_currenntTowwer == null)
+        if (_currentTower == null)
             return;
 
-        if (_currenntTowwer.TryDestroy(_damageUnit))
+        if (_currentTower.TryDestroy(_damageUnit))
         {
             CurrentTowerIsDestroy();
         }
@@ -197,16 +197,16 @@ public class ControllerUnit : MonoBehaviour
 
     private void CurrentTowerIsDestroy()
     {
-        Debug.Log("башня уничтожене " + _currenntTowwer.GetTowerId);
-        _currenntTowwer = null;
+        Debug.Log("башня уничтожене " + _currentTower.GetTowerId);
+        _currentTower = null;
     }
 
     /// <summary>
     /// Resets the attack state so a reused unit starts a fresh approach.
     /// </summary>
-    public void MoveToTarget(Vector3 position, ControllerTower currenntTowwer)
+    public void MoveToTarget(Vector3 position, ControllerTower currentTower)
     {
-        _currenntTowwer = currenntTowwer;
+        _currentTower = currentTower;
         _actionUnit = ActionUnit.Move;
         _isAttacking = false;
         _timeToAttack = 0;

@@ -27,30 +27,30 @@ public class ManagerTowers : MonoBehaviour
     /// Picks the first living tower in list order, not the nearest one. Returns false, with both
     /// outputs null, when no tower is alive or that tower has no slot for this position.
     /// </summary>
-    public bool GetPositionToMove(Vector3 positionUnit, out SettingTargetMove settingTargetMove, out ControllerTower curenttower)
+    public bool GetPositionToMove(Vector3 positionUnit, out SettingTargetMove settingTargetMove, out ControllerTower currentTower)
     {
-        curenttower = null;
+        currentTower = null;
         settingTargetMove = null;
 
         foreach (var tower in _towers)
         {
             if (tower.GetIsAlive)
             {
-                curenttower = tower;
+                currentTower = tower;
                 break;
             }
         }
 
-        if (curenttower == null)
+        if (currentTower == null)
             return false;
 
         // Only the first living tower is tried. If it has no slot the method fails even when later
         // towers are alive.
-        if (!curenttower.TryGetSlot(positionUnit, out TargetSlot slot))
+        if (!currentTower.TryGetSlot(positionUnit, out TargetSlot slot))
             return false;
 
         // иначе вычисляем всё заранее
-        settingTargetMove = new SettingTargetMove { curenttower = curenttower, slot = slot };
+        settingTargetMove = new SettingTargetMove { currentTower = currentTower, slot = slot };
         return true;
     }
 }

@@ -85,7 +85,7 @@ public class ManagerUnits : MonoBehaviour
             if (TryGetClosestPoint(settingTargetMove.slot.position, out Vector3 result) == false)
                 return;
             if (_unitsTarget.TryGetValue(unitId, out var oldTarget))
-                oldTarget.curenttower.ReleaseSlot(oldTarget.slot);
+                oldTarget.currentTower.ReleaseSlot(oldTarget.slot);
             _unitsTarget[unitId] = settingTargetMove;
             
             _units[unitId].MoveToTarget(result, tower);
@@ -95,7 +95,7 @@ public class ManagerUnits : MonoBehaviour
     public void Die(UnitId unitId)
     {
         if (_unitsTarget.TryGetValue(unitId, out var target))
-            target.curenttower.ReleaseSlot(target.slot);
+            target.currentTower.ReleaseSlot(target.slot);
         _unitsTarget.Remove(unitId);
     }
 

@@ -5,6 +5,6 @@ using UnityEngine;
 /// </summary>
 public class SettingTargetMove
 { 
-    public ControllerTower curenttower;
+    public ControllerTower currentTower;
     public TargetSlot slot;
 }
