@@ -10,7 +10,7 @@ using UnityEngine;
 public class AnimatorControllerUnit : MonoBehaviour
 {
     [SerializeField] private Animator _animator;
-    private Dictionary<TypeAnimationUnits, bool> _processingAcimanion = new Dictionary<TypeAnimationUnits, bool>();
+    private Dictionary<TypeAnimationUnits, bool> _processingAnimation = new Dictionary<TypeAnimationUnits, bool>();
     
     public void SetAnimator(TypeAnimationUnits typeAnimation, bool isActivate = false)
     {
@@ -30,24 +30,24 @@ public class AnimatorControllerUnit : MonoBehaviour
     /// </summary>
     public void StartAnimationAndAction(TypeAnimationUnits typeAction, Action action, float normalizeTimeDoAction = 1)
     {
-        if(_processingAcimanion.ContainsKey(typeAction))
+        if(_processingAnimation.ContainsKey(typeAction))
         {
-            if (_processingAcimanion[typeAction])
+            if (_processingAnimation[typeAction])
                 return;
         }
         else
         {
-            _processingAcimanion.Add(typeAction, false);
+            _processingAnimation.Add(typeAction, false);
         }
-        StartCoroutine(TriggerAnimationWhithCallback(typeAction, action, normalizeTimeDoAction));
+        StartCoroutine(TriggerAnimationWithCallback(typeAction, action, normalizeTimeDoAction));
     }
 
-    IEnumerator TriggerAnimationWhithCallback(TypeAnimationUnits typeAction, Action action, float normalizeTimeDoAction)
+    IEnumerator TriggerAnimationWithCallback(TypeAnimationUnits typeAction, Action action, float normalizeTimeDoAction)
     {
         if (_animator == null)
             yield break;
 
-        _processingAcimanion[typeAction] = true;
+        _processingAnimation[typeAction] = true;
         int layer = 0;
         _animator.SetTrigger(typeAction.ToString());
         // The Animator takes the trigger on its next update and until then reports the previous
@@ -73,7 +73,7 @@ public class AnimatorControllerUnit : MonoBehaviour
 
         // The flag is cleared before the callback, so the callback may start the same animation
         // again.
-        _processingAcimanion[typeAction] = false;
+        _processingAnimation[typeAction] = false;
         action?.Invoke();
     }
 
