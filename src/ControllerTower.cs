@@ -29,26 +29,26 @@ public class ControllerTower : MonoBehaviour
     /// </summary>
     public bool TryGetSlot(Vector3 unitPos, out TargetSlot slot) {
         slot = null;
-        float maxSingleDance = float.MaxValue;
-        float currentSingleDance;
-        int activeSlot = -1;
+        float minSqrDistance = float.MaxValue;
+        float sqrDistance;
+        int nearestSlot = -1;
         for (int i = 0; i < _slots.Count; i++) {
             if (!_slots[i].IsOccupied) {
-                currentSingleDance = (_slots[i].position - unitPos).sqrMagnitude;
-                if (currentSingleDance < maxSingleDance) {
-                    activeSlot = i;
-                    maxSingleDance = currentSingleDance;
+                sqrDistance = (_slots[i].position - unitPos).sqrMagnitude;
+                if (sqrDistance < minSqrDistance) {
+                    nearestSlot = i;
+                    minSqrDistance = sqrDistance;
                 }
             }
         }
 
-        if (activeSlot == -1) {
+        if (nearestSlot == -1) {
             return false;
         }
 
         // Because the slot is marked here, callers must call ReleaseSlot when the unit leaves.
-        _slots[activeSlot].IsOccupied = true;
-        slot = _slots[activeSlot];
+        _slots[nearestSlot].IsOccupied = true;
+        slot = _slots[nearestSlot];
         return true;
     }
 
