@@ -29,7 +29,7 @@ public class TowerTargetFinder : MonoBehaviour
     [SerializeField] private float _rotateDuration = 0.3f;
     [SerializeField] private float _fireAngleThreshold = 2f;
     [SerializeField] private BulletPool _bulletPool;
-    private float _dangerTower = 5f;
+    private float _damageTower = 5f;
 
     private readonly Collider[] _buffer = new Collider[32];
 
@@ -85,10 +85,7 @@ public class TowerTargetFinder : MonoBehaviour
 
     private bool IsTargetValid()
     {
-        bool result = false;
-        if (_currentTarget != null && _currentTarget.GetHP > 0)
-            result = true;
-        return result;
+        return _currentTarget != null && _currentTarget.GetHP > 0;
     }
 
     private void ResetTarget()
@@ -150,7 +147,7 @@ public class TowerTargetFinder : MonoBehaviour
             _targetLayer);
 
         float minDist = float.MaxValue;
-        ControllerUnit produceTower = null;
+        ControllerUnit nearestUnit = null;
 
         for (int i = 0; i < count; i++)
         {
@@ -169,13 +166,13 @@ public class TowerTargetFinder : MonoBehaviour
             if (dist < minDist)
             {
                 minDist = dist;
-                produceTower = unit;
+                nearestUnit = unit;
             }
         }
 
-        if (produceTower != null)
+        if (nearestUnit != null)
         {
-            _currentTarget = produceTower;
+            _currentTarget = nearestUnit;
             OnTargetFound();
         }
     }
@@ -258,7 +255,7 @@ public class TowerTargetFinder : MonoBehaviour
             {
                 // Damage goes to the unit the bullet was fired at, if it still exists.
                 if(target != null)
-                    target.TakeDamage(_dangerTower);
+                    target.TakeDamage(_damageTower);
             }
         };
         bullet.Init(bulletSetting, _bulletPool.Return);
