@@ -15,7 +15,7 @@ public class ManagerMusikGame : MonoBehaviour
     [SerializeField] private AudioClip _backgroundMain;
     [SerializeField] private AudioClip _backgroundPause;
     [SerializeField] private List<AudioClip> _backgroundRoadMusic = new ();
-    private Coroutine _corotine;
+    private Coroutine _coroutine;
 
     private Tween _musicTween;
 
@@ -31,12 +31,12 @@ public class ManagerMusikGame : MonoBehaviour
     private void Awake() {
         // Starts on the pause track; because the clip differs at first, the fade-out and swap
         // runs.
-        SetBacgroundPause();
+        SetBackgroundPause();
     }
 
     private void PlaySound(SoundEvent obj) {
         if (obj.SoundTag == TypeAudio.BackGroung) {
-            SetBacgroundGame();
+            SetBackgroundGame();
         }
         else {
             AudioSource source = GetSource(obj.SoundTag);
@@ -59,15 +59,15 @@ public class ManagerMusikGame : MonoBehaviour
 
     #region Processors
 
-    private void SetBacgroundPause() {
+    private void SetBackgroundPause() {
         ChangeBackgroundMusic(_backgroundPause);
     }
 
-    private void SetBacgroundGame() {
+    private void SetBackgroundGame() {
         ChangeBackgroundMusic(_backgroundMain, 0.2f, true);
     }
 
-    private void SetBacgroundRaod() {
+    private void SetBackgroundRoad() {
         // Int Random.Range excludes its max, so any index can be picked; an empty list throws.
         AudioClip next = _backgroundRoadMusic[Random.Range(0, _backgroundRoadMusic.Count)];
         ChangeBackgroundMusic(next, 0.2f, true);
@@ -101,7 +101,7 @@ public class ManagerMusikGame : MonoBehaviour
         return null;
     }
 
-    private IEnumerator StartPlayeFon() {
+    private IEnumerator StartPlayFon() {
         yield return null;
         RandomFon();
         AudioListener.pause = false;
@@ -109,11 +109,7 @@ public class ManagerMusikGame : MonoBehaviour
     }
 
     public void RandomFon() {
-        int arraySize = _backgroundRoadMusic.Count;
-
-        int randomInt = Random.Range(0, arraySize);
-
-        Fon(randomInt);
+        Fon(Random.Range(0, _backgroundRoadMusic.Count));
     }
 
     private void ChangeFon(int numFon) {
@@ -133,18 +129,18 @@ public class ManagerMusikGame : MonoBehaviour
         _backGround.Play();
 
 
-        if (_corotine != null) {
-            StopCoroutine(_corotine);
+        if (_coroutine != null) {
+            StopCoroutine(_coroutine);
         }
 
         // Only a non-zero index schedules the next random track; index 0 plays once.
         if (numberStage != 0) {
 
-            _corotine = StartCoroutine(ChengeFonNext());
+            _coroutine = StartCoroutine(ChangeFonNext());
         }
     }
 
-    private IEnumerator ChengeFonNext() {
+    private IEnumerator ChangeFonNext() {
         // This 0.5 s plus the clip length is scaled time, so a higher timeScale ends the wait
         // before the audio finishes.
         yield return new WaitForSeconds(0.5f);
