@@ -74,9 +74,7 @@ public class UnitSpawner : MonoBehaviour
     /// </summary>
     private bool TryGetFreePoint(out Vector3 result)
     {
-        const int MAX_ATTEMPTS = 20;
-
-        for (int i = 0; i < MAX_ATTEMPTS; i++)
+        for (int i = 0; i < _maxAttempts; i++)
         {
             Vector3 randomPoint = GetRandomPointInArea();
 
