@@ -15,8 +15,7 @@ public class Pool<T> where T : Component
         _parent = parent;
 
         for (int i = 0; i < initialSize; i++) {
-            T obj = Create();
-            _pool.Enqueue(obj);
+            _pool.Enqueue(Create());
         }
     }
 
