@@ -8,11 +8,11 @@ using UnityEngine.AI;
 public class ManagerUnits : MonoBehaviour
 {
     private Dictionary<UnitId, ControllerUnit> _units = new Dictionary<UnitId, ControllerUnit>();
+    private Dictionary<UnitId, SettingTargetMove> _unitsTarget = new Dictionary<UnitId, SettingTargetMove>();
     /// <summary>
     /// _maxDistance is how far, in world units, a tower slot may be from the NavMesh and still be
     /// reached.
     /// </summary>
-    private Dictionary<UnitId, SettingTargetMove> _unitsTarget = new Dictionary<UnitId, SettingTargetMove>();
     private float _maxDistance = 5f;
 
     [SerializeField] private Transform _positionToCreateUnit;
